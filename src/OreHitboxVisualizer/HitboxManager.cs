@@ -369,6 +369,22 @@ namespace OreHitboxVisualizer
             return s_depthMask;
         }
 
+        /// <summary>
+        /// Line material of one state, made on first use from the current settings and kept until
+        /// OnAppearanceChanged drops it. Lines test depth only with HideHiddenEdges and never write it.
+        /// </summary>
+        internal static Material GetLineMaterial(bool colliding)
+        {
+            ref Material mat = ref colliding ? ref s_lineColliding : ref s_lineFree;
+            if (mat == null)
+                mat = CreateMaterial(
+                    colliding ? OreHitboxVisualizerPlugin.CollidingColor.Value : OreHitboxVisualizerPlugin.FreeColor.Value,
+                    colliding ? CollidingLineQueue : FreeLineQueue,
+                    OreHitboxVisualizerPlugin.HideHiddenEdges.Value ? CompareFunction.LessEqual : CompareFunction.Always,
+                    false, BlendMode.SrcAlpha, BlendMode.OneMinusSrcAlpha, CullMode.Off);
+            return mat;
+        }
+
         private static Material CreateMaterial(Color color, int renderQueue, CompareFunction zTest,
             bool zWrite, BlendMode src, BlendMode dst, CullMode cull)
         {
