@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BepInEx;
-using OreHitboxVisualizer;
 using UnityEngine;
 using Xunit;
 
@@ -22,8 +21,6 @@ namespace OreHitboxVisualizer.Tests
         public PluginScene()
         {
             Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "ohv-tests", Guid.NewGuid().ToString("N"));
-            Chat.instance.m_hasFocus = false;
-            Console.s_visible = TextInput.s_visible = Minimap.s_inTextInput = Menu.s_visible = false;
             Localization.instance.m_language = "English";
             MessageHud.s_lastMessage = null;
 
@@ -34,13 +31,24 @@ namespace OreHitboxVisualizer.Tests
             ground.size = new Vector3(100f, 10f, 100f);
 
             Player = new GameObject("Player").AddComponent<Player>();
-            Player.m_localPlayer = Player;
+            ClearBlockers();
             Load();
         }
 
         public Player Player { get; }
 
-        public string ConfigText => File.ReadAllText(Path.Combine(Paths.ConfigPath, "OreHitboxVisualizer.ixrizo.cfg"));
+        public string ConfigText
+        {
+            get => File.ReadAllText(Path.Combine(Paths.ConfigPath, "OreHitboxVisualizer.ixrizo.cfg"));
+            set => File.WriteAllText(Path.Combine(Paths.ConfigPath, "OreHitboxVisualizer.ixrizo.cfg"), value);
+        }
+
+        /// <summary>Puts the local player back and takes the focus from every text field and menu.</summary>
+        public void ClearBlockers()
+        {
+            Player.m_localPlayer = Player;
+            Chat.instance.m_hasFocus = Console.s_visible = TextInput.s_visible = Minimap.s_inTextInput = Menu.s_visible = false;
+        }
 
         public void Load()
         {
@@ -66,6 +74,14 @@ namespace OreHitboxVisualizer.Tests
             return rock;
         }
 
+        /// <summary>A 1 m box collider outside any deposit.</summary>
+        public static BoxCollider AddBox(string name, string layer, Vector3 position)
+        {
+            var box = new GameObject(name) { layer = LayerMask.NameToLayer(layer) };
+            box.transform.position = position;
+            return box.AddComponent<BoxCollider>();
+        }
+
         /// <summary>Hits a piece through MineRock5.Damage, by default a pickaxe hit by the local player.</summary>
         public void Hit(MineRock5 rock, int piece = 0, float pickaxe = 10f,
             Skills.SkillType skill = Skills.SkillType.Pickaxes, Character attacker = null)
@@ -77,14 +93,25 @@ namespace OreHitboxVisualizer.Tests
 
         public static void Frame(float seconds = 0.02f) => PlayerLoop.RunFrame(seconds);
 
-        /// <summary>The drawn line boxes: live, active "Edges" renderers.</summary>
-        public static List<MeshRenderer> Boxes()
+        /// <summary>Presses the toggle key for one frame.</summary>
+        public static void Press()
         {
-            var boxes = new List<MeshRenderer>();
+            Input.PressKey(KeyCode.L);
+            Frame();
+        }
+
+        /// <summary>The drawn line boxes: live, active "Edges" renderers.</summary>
+        public static List<MeshRenderer> Boxes() => Renderers("Edges");
+
+        public static List<MeshRenderer> Masks() => Renderers("DepthMask");
+
+        private static List<MeshRenderer> Renderers(string name)
+        {
+            var found = new List<MeshRenderer>();
             foreach (MeshRenderer renderer in UnityEngine.Object.FindObjectsOfType<MeshRenderer>())
-                if (renderer.name == "Edges" && renderer.gameObject.activeInHierarchy)
-                    boxes.Add(renderer);
-            return boxes;
+                if (renderer.name == name && renderer.gameObject.activeInHierarchy)
+                    found.Add(renderer);
+            return found;
         }
 
         /// <summary>"red" or "green" for the box drawn around the centre, null when none is.</summary>
