@@ -10,8 +10,6 @@ namespace OreHitboxVisualizer.Tests
     /// <summary>One test a job of ../shared/JOBS.md, through the plug-in as its host loads it.</summary>
     public class JobTests
     {
-        private static readonly Vector3 s_origin = new Vector3(0f, 0f, 0f);
-
         [Fact]
         public void Load_WritesEveryDefaultReadsSavedValuesAndPatchesTheDeposit()
         {
@@ -42,9 +40,7 @@ namespace OreHitboxVisualizer.Tests
             Assert.Equal(12.5f, Plugin.HideDistance.Value);
 
             // Both patches are in: a hit draws a box and the hover text gets its count line.
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f));
-            scene.Hit(rock);
-            Frame();
+            MineRock5 rock = scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f));
             Assert.Single(Boxes());
             Assert.StartsWith("Rock\n<size=80%>Nodes: 1", rock.GetHoverText());
         }
@@ -98,9 +94,7 @@ namespace OreHitboxVisualizer.Tests
             AddBox("Wall", "Default", new Vector3(-3f, 5f, 0f));
             Vector3 ground = new Vector3(0f, 0.5f, 0f), stacked = new Vector3(0f, 1.5f, 0f),
                 floating = new Vector3(0f, 5f, 0f), walled = new Vector3(-2f, 5f, 0f);
-            MineRock5 rock = scene.AddRock(s_origin, ground, stacked, floating, walled);
-            scene.Hit(rock);
-            Frame();
+            scene.HitNewRock(s_origin, ground, stacked, floating, walled);
 
             Assert.Equal("red", ColourAt(ground));
             Assert.Equal("green", ColourAt(stacked));
@@ -118,9 +112,7 @@ namespace OreHitboxVisualizer.Tests
             Vector3 stacked = new Vector3(0f, 1.5f, 0f), floating = new Vector3(0f, 5f, 0f), walled = new Vector3(-2f, 5f, 0f),
                 onLowerDeposit = new Vector3(4f, 5f, 0f);
             // Listed before the piece that holds it up, so its support spreads in a later pass.
-            MineRock5 rock = scene.AddRock(new Vector3(0f, 6f, 0f), stacked, floating, walled, onLowerDeposit, new Vector3(0f, 0.5f, 0f));
-            scene.Hit(rock);
-            Frame();
+            scene.HitNewRock(new Vector3(0f, 6f, 0f), stacked, floating, walled, onLowerDeposit, new Vector3(0f, 0.5f, 0f));
 
             Assert.Equal("red", ColourAt(new Vector3(0f, 0.5f, 0f)));
             Assert.Equal("red", ColourAt(stacked));
@@ -143,9 +135,7 @@ namespace OreHitboxVisualizer.Tests
         public void Removal_FarPlayerDropsTheBoxesToggleHidesAndShowsThem()
         {
             using var scene = new PluginScene();
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f));
-            scene.Hit(rock);
-            Frame();
+            scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f));
             Press();
             Assert.Empty(Boxes());
             Press();
@@ -163,9 +153,7 @@ namespace OreHitboxVisualizer.Tests
         public void AppearanceChange_RebuildsMaterialsAndBoxesWithTheNewValues()
         {
             using var scene = new PluginScene();
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f), new Vector3(0f, 5f, 0f));
-            scene.Hit(rock);
-            Frame();
+            scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f), new Vector3(0f, 5f, 0f));
             Material red = Boxes()[0].sharedMaterial, green = Boxes()[1].sharedMaterial, mask = Masks()[0].sharedMaterial;
             AssertMaterial(red, 3989, CompareFunction.LessEqual);
             AssertMaterial(green, 3991, CompareFunction.LessEqual);
@@ -181,9 +169,7 @@ namespace OreHitboxVisualizer.Tests
         public void Unload_RemovesThePatchesAndEverythingDrawn()
         {
             using var scene = new PluginScene();
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f));
-            scene.Hit(rock);
-            Frame();
+            MineRock5 rock = scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f));
             scene.Unload();
 
             Assert.Empty(Object.FindObjectsOfType<MeshRenderer>());

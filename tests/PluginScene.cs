@@ -16,6 +16,8 @@ namespace OreHitboxVisualizer.Tests
     /// </summary>
     internal sealed class PluginScene : IDisposable
     {
+        public static readonly Vector3 s_origin = new Vector3(0f, 0f, 0f);
+
         private GameObject m_host;
 
         public PluginScene()
@@ -71,6 +73,15 @@ namespace OreHitboxVisualizer.Tests
                 piece.transform.position = center;
                 rock.m_hitAreas.Add(new MineRock5.HitArea { m_collider = piece.AddComponent<BoxCollider>(), m_health = 50f });
             }
+            return rock;
+        }
+
+        /// <summary>A deposit hit by the local player's pickaxe, and the frame after the hit.</summary>
+        public MineRock5 HitNewRock(Vector3 position, params Vector3[] pieces)
+        {
+            MineRock5 rock = AddRock(position, pieces);
+            Hit(rock);
+            Frame();
             return rock;
         }
 

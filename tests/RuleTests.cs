@@ -10,8 +10,6 @@ namespace OreHitboxVisualizer.Tests
     /// <summary>The rules and branches that the jobs rest on, related cases grouped.</summary>
     public class RuleTests
     {
-        private static readonly Vector3 s_origin = new Vector3(0f, 0f, 0f);
-
         [Fact]
         public void Hits_CountOnlyFromTheLocalPlayerWithThePickaxeWhenPickaxeOnly()
         {
@@ -54,10 +52,8 @@ namespace OreHitboxVisualizer.Tests
             hill.transform.position = new Vector3(200f, 5f, 0f);
             hill.AddComponent<Heightmap>().m_width = 10f;
             Vector3 buried = new Vector3(203f, 5.2f, 3f);
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 5f, 0f), new Vector3(0f, 8f, 0f),
+            scene.HitNewRock(s_origin, new Vector3(0f, 5f, 0f), new Vector3(0f, 8f, 0f),
                 new Vector3(0f, 11f, 0f), new Vector3(0f, 14f, 0f), new Vector3(0f, 15f, 0f), buried);
-            scene.Hit(rock);
-            Frame();
 
             Assert.Equal(5, Boxes().FindAll(b => b.sharedMaterial.color.g > 0.5f).Count);
             Assert.Equal("red", ColourAt(buried));
@@ -71,10 +67,8 @@ namespace OreHitboxVisualizer.Tests
             scene.AddRock(new Vector3(0f, 10f, 0f), new Vector3(10f, 5f, 0f));
             Vector3 onHigherDeposit = new Vector3(9f, 5f, 0f);
             // Listed from the top down, so each pass adds one link.
-            MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 4.5f, 0f), new Vector3(0f, 3.5f, 0f),
+            scene.HitNewRock(s_origin, new Vector3(0f, 4.5f, 0f), new Vector3(0f, 3.5f, 0f),
                 new Vector3(0f, 2.5f, 0f), new Vector3(0f, 1.5f, 0f), new Vector3(0f, 0.5f, 0f), onHigherDeposit);
-            scene.Hit(rock);
-            Frame();
 
             Assert.Equal("red", ColourAt(new Vector3(0f, 2.5f, 0f)));
             Assert.Equal("green", ColourAt(new Vector3(0f, 3.5f, 0f)));
@@ -130,9 +124,7 @@ namespace OreHitboxVisualizer.Tests
             using var scene = new PluginScene();
             MineRock5 Drawn()
             {
-                MineRock5 rock = scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f));
-                scene.Hit(rock);
-                Frame();
+                MineRock5 rock = scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f));
                 Assert.Single(Boxes());
                 return rock;
             }
@@ -163,8 +155,7 @@ namespace OreHitboxVisualizer.Tests
         public void Appearance_EachSettingRebuildsTheBoxesAtTheNextFrame()
         {
             using var scene = new PluginScene();
-            scene.Hit(scene.AddRock(s_origin, new Vector3(0f, 0.5f, 0f)));
-            Frame();
+            scene.HitNewRock(s_origin, new Vector3(0f, 0.5f, 0f));
             Plugin.LineThickness.Value = 0.1f;
             Frame(0.01f);
             Assert.Equal(1.1f, Boxes()[0].gameObject.GetComponent<MeshFilter>().sharedMesh.bounds.size.z, 4);
