@@ -134,9 +134,9 @@ namespace OreHitboxVisualizer.Tests
             return null;
         }
 
+        /// <summary>Destroying every object unloads the plug-in with the rest of the scene.</summary>
         public void Dispose()
         {
-            Unload();
             foreach (GameObject gameObject in UnityEngine.Object.FindObjectsOfType<GameObject>())
                 UnityEngine.Object.Destroy(gameObject);
             Player.m_localPlayer = null;

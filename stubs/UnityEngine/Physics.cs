@@ -37,8 +37,11 @@ namespace UnityEngine
         {
             int mask = 0;
             foreach (string layerName in layerNames)
-                if (NameToLayer(layerName) >= 0)
-                    mask |= 1 << NameToLayer(layerName);
+            {
+                int layer = NameToLayer(layerName);
+                if (layer >= 0)
+                    mask |= 1 << layer;
+            }
             return mask;
         }
     }
