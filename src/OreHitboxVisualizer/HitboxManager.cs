@@ -47,7 +47,7 @@ namespace OreHitboxVisualizer
         private static Bounds[] s_countBounds;
         private static bool[] s_countRed;
 
-        /// <summary>Called from the MineRock5.Damage hit when the local player hits the rock.</summary>
+        /// <summary>Called from the MineRock5.Damage prefix on every hit; only the local player's hits count.</summary>
         public static void OnRockHit(MineRock5 rock, HitData hit)
         {
             // Hits without hit areas or hit data are ignored before any other check.

@@ -7,8 +7,8 @@ using UnityEngine;
 namespace OreHitboxVisualizer
 {
     /// <summary>
-    /// Order matters only for the config value names; the enum is bound by name in the config file,
-    /// so renaming a member drops a saved setting back to Collision.
+    /// The enum is bound by name in the config file, so renaming a member drops a saved setting back
+    /// to Collision.
     /// </summary>
     public enum HitboxMode
     {
